@@ -13,7 +13,7 @@ namespace Uninstall
         public static readonly string CompanyName = "LanvetorCompanyFlash";
         public static readonly string AppName = "上古封神";
         public static readonly string GameName = "sgfs";
-        public static readonly string GameDir = @"C:\Games\" + GameName;
+        public static readonly string GameDir = Environment.GetEnvironmentVariable("SystemDrive") + "/Games/" + GameName;
         public static readonly string UninstallExeName = "Uninstall.exe";
         public static readonly string LuncherName = "sgfsol";
         public static readonly string UninstallName = "Uninstall";
@@ -53,7 +53,7 @@ namespace Uninstall
         {
             get
             {
-                return Environment.GetEnvironmentVariable("TMP") + @"\" + UninstallExeName;
+                return Environment.GetEnvironmentVariable("TMP") + "/" + UninstallExeName;
             }
         }
 
