@@ -1,0 +1,8 @@
+namespace GameLuncher
+{
+    public class VersionInfo
+    {
+        public string version;
+        public string apkURL;
+    }
+}
