@@ -48,7 +48,7 @@ namespace GameLuncher
             new R7zHelper().Decompression(packagePath, AppConst.GameDir);
             Hide();
             App.RunLogin();
-            Close();
+            Application.Exit();
         }
     }
 }
