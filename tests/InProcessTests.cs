@@ -10,7 +10,8 @@ using Xunit;
 
 namespace Tests
 {
-    // The launcher's code run inside the test process, on scratch folders that AppConst reads once.
+    // The launcher's code run inside the test process, on scratch folders set before AppConst reads them once:
+    // only test methods, run after this constructor, touch AppConst.
     public class InProcessTests
     {
         static InProcessTests()
@@ -19,7 +20,7 @@ namespace Tests
             Environment.SetEnvironmentVariable("SystemDrive", root);
             Environment.SetEnvironmentVariable("TMP", root + "/tmp");
             Environment.SetEnvironmentVariable("REMOTE_URL", "http://127.0.0.1:1/version.json");
-            Directory.CreateDirectory(AppConst.GamePath);
+            Directory.CreateDirectory(root + "/Games/sgfs/sgfs");
         }
 
         // Closes each warning dialog that shows while action runs; gives how many showed.

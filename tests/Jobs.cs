@@ -10,6 +10,7 @@ using Xunit;
 namespace Tests
 {
     // The built programs run as processes, as a user starts them, against an update server on 127.0.0.1.
+    // AppConst is left to InProcessTests, which sets the folders that it reads once.
     public class Jobs : IClassFixture<Jobs.Launcher>
     {
         public static readonly string Bin = AppDomain.CurrentDomain.BaseDirectory + "/";
@@ -44,7 +45,7 @@ namespace Tests
         {
             public readonly string Root = Scratch();
             public string GameDir { get { return Root + "/Games/sgfs/"; } }
-            public string Shortcut { get { return Root + "/home/Desktop/" + AppConst.AppName + ".lnk"; } }
+            public string Shortcut { get { return Root + "/home/Desktop/上古封神.lnk"; } }
             public string Version = "1.0";
             public int Downloads;
             public readonly string FirstOutput;
@@ -152,7 +153,7 @@ namespace Tests
             string values = File.ReadAllText(launcher.Root + "/home/.mono/registry/CurrentUser/software/microsoft/windows/currentversion/uninstall/sgfs/values.xml");
             Assert.Contains(launcher.GameDir + "Uninstall.exe", values);
             Assert.Contains("TargetPath=" + launcher.GameDir + "sgfsol.exe", File.ReadAllText(launcher.Shortcut));
-            launcher.Start("--tokenLogin=1 --source=" + AppConst.AppSource);
+            launcher.Start("--tokenLogin=1 --source=client");
             Assert.False(File.Exists(launcher.Shortcut));
             launcher.Start("--tokenLogin=1");
             Assert.True(File.Exists(launcher.Shortcut));
@@ -171,11 +172,11 @@ namespace Tests
             string gameDir = root + "/Games/sgfs/";
             Directory.CreateDirectory(gameDir + "sgfs");
             Directory.CreateDirectory(root + "/home/Desktop");
-            File.WriteAllText(root + "/home/Desktop/" + AppConst.AppName + ".lnk", "shortcut");
+            File.WriteAllText(root + "/home/Desktop/上古封神.lnk", "shortcut");
             File.WriteAllBytes(gameDir + "Uninstall.exe", GameLuncher.Properties.Resources.Uninstall);
             Run(root, gameDir + "Uninstall.exe", "");
             Assert.False(Directory.Exists(gameDir));
-            Assert.False(File.Exists(root + "/home/Desktop/" + AppConst.AppName + ".lnk"));
+            Assert.False(File.Exists(root + "/home/Desktop/上古封神.lnk"));
         }
     }
 }
