@@ -22,12 +22,13 @@ namespace Tests
             return root;
         }
 
-        // Starts exe with mono on the scratch root's folders; gives all that it and the processes it starts print.
+        // Starts exe with mono on the scratch root's folders; gives all that it and the processes it starts print, errors last.
         public static string Run(string root, string exe, string args, string remoteUrl = "")
         {
             ProcessStartInfo info = new ProcessStartInfo("mono", "\"" + exe + "\" " + args);
             info.UseShellExecute = false;
             info.RedirectStandardOutput = true;
+            info.RedirectStandardError = true;
             info.EnvironmentVariables["SystemDrive"] = root;
             info.EnvironmentVariables["TMP"] = root + "/tmp";
             info.EnvironmentVariables["HOME"] = root + "/home";
@@ -36,8 +37,9 @@ namespace Tests
             using (Process process = Process.Start(info))
             {
                 var output = process.StandardOutput.ReadToEndAsync();
-                Assert.True(output.Wait(60000), "still running: " + exe + " " + args);
-                return output.Result;
+                var error = process.StandardError.ReadToEndAsync();
+                Assert.True(output.Wait(60000) && error.Wait(60000), "still running: " + exe + " " + args);
+                return output.Result + error.Result;
             }
         }
 
