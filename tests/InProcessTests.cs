@@ -76,10 +76,18 @@ namespace Tests
         }
 
         [Fact]
-        public void FailedDownloadShowsWarning()
+        public void FailedDownloadOrUnpackShowsWarning()
         {
             App.versionInfo = new VersionInfo { version = "1", apkURL = "http://127.0.0.1:1/game.7z" };
             Assert.Equal(1, Warnings(() => Application.Run(new LuncherForm())));
+            Directory.CreateDirectory(AppConst.GameDir + "bad");
+            File.WriteAllText(AppConst.GameDir + "bad/game.7z", "not an archive");
+            App.versionInfo.apkURL = new Uri(AppConst.GameDir + "bad/game.7z").AbsoluteUri;
+            App.commandInfo.tokenLogin = 1; // a launcher that went on would start the game, not a login form
+            int shown = Warnings(() => Application.Run(new LuncherForm()));
+            App.commandInfo.tokenLogin = 0;
+            Assert.Equal(1, shown);
+            Assert.Equal("", WinAPI.ProfileReadValue("Version", "version", AppConst.GameIniPath));
         }
 
         [Fact]
@@ -104,8 +112,8 @@ namespace Tests
             R7zHelper helper = new R7zHelper();
             Assert.True(helper.CompressFiles(dir + "plain.7z", dir + "in/a.txt"));
             Assert.True(helper.CompressFilesEncrypted(dir + "secret.7z", "pw", dir + "in/a.txt"));
-            helper.Decompression(dir + "plain.7z", dir + "plain");
-            helper.Decompression(dir + "secret.7z", dir + "secret");
+            Assert.True(helper.Decompression(dir + "plain.7z", dir + "plain"));
+            Assert.False(helper.Decompression(dir + "secret.7z", dir + "secret"));
             Assert.Equal("content", File.ReadAllText(dir + "plain/a.txt"));
             Assert.False(File.Exists(dir + "secret/a.txt"));
         }

@@ -45,7 +45,12 @@ namespace GameLuncher
             }
             tipLabel.Text = "正在解压...";
             tipLabel.Refresh();
-            new R7zHelper().Decompression(packagePath, AppConst.GameDir);
+            if (!new R7zHelper().Decompression(packagePath, AppConst.GameDir))
+            {
+                MessageBox.Show("解压失败\n" + packagePath, "警告", MessageBoxButtons.OKCancel, MessageBoxIcon.Warning);
+                Close();
+                return;
+            }
             Hide();
             App.RunLogin();
             Application.Exit();

@@ -373,7 +373,7 @@ namespace GameLuncher
             }
             catch (System.Exception e)
             {
-
+                return false;
             }
             return true;
         }
