@@ -284,7 +284,7 @@ namespace GameLuncher
             }
             IWshRuntimeLibrary.WshShell shell = new IWshRuntimeLibrary.WshShellClass();
             IWshRuntimeLibrary.WshShortcut shortcut = (IWshRuntimeLibrary.WshShortcut)shell.CreateShortcut(shortcutPath); shortcut.TargetPath = AppConst.LuncherExePath;
-            shortcut.WorkingDirectory = AppConst.LuncherExePath;
+            shortcut.WorkingDirectory = AppConst.GameDir;
             shortcut.WindowStyle = 1;
             shortcut.Description = AppConst.AppName;
             shortcut.IconLocation = AppConst.LuncherExePath;
