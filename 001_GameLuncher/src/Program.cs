@@ -126,6 +126,11 @@ namespace GameLuncher
                 return false;
             }
             var dict = MiniJSON.Json.Deserialize(result) as Dictionary<string, object>;
+            if (dict == null || !dict.ContainsKey("version") || !dict.ContainsKey("apkUrl"))
+            {
+                MessageBox.Show("远程配置无效\n" + AppConst.RemoteURL, "警告", MessageBoxButtons.OKCancel, MessageBoxIcon.Warning);
+                return false;
+            }
 
             versionInfo = new VersionInfo();
             versionInfo.version = dict["version"].ToString();

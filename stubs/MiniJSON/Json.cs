@@ -1,5 +1,6 @@
 // Replacement of MiniJSON's Json.Deserialize: hands the text on to the framework's JavaScriptSerializer,
-// which gives a JSON object as Dictionary<string, object>.
+// which gives a JSON object as Dictionary<string, object>; text that is not JSON gives null.
+using System;
 using System.Web.Script.Serialization;
 
 namespace MiniJSON
@@ -8,7 +9,14 @@ namespace MiniJSON
     {
         public static object Deserialize(string json)
         {
-            return new JavaScriptSerializer().DeserializeObject(json);
+            try
+            {
+                return new JavaScriptSerializer().DeserializeObject(json);
+            }
+            catch (ArgumentException)
+            {
+                return null;
+            }
         }
     }
 }
