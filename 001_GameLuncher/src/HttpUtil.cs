@@ -27,11 +27,11 @@ namespace GameLuncher
             // 获取结果
             try
             {
-                HttpWebResponse response = (HttpWebResponse)request.GetResponse();
-                StreamReader sr = new StreamReader(response.GetResponseStream(), Encoding.ASCII);
-                result = sr.ReadToEnd();
-                sr.Close();
-                response.Close();
+                using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
+                using (StreamReader sr = new StreamReader(response.GetResponseStream(), Encoding.ASCII))
+                {
+                    result = sr.ReadToEnd();
+                }
             }
             catch (Exception e) {
             

@@ -267,13 +267,15 @@ namespace GameLuncher
 
         static void CreateRegistryPath(string path)
         {
-            Microsoft.Win32.Registry.CurrentUser.CreateSubKey(path);
+            Microsoft.Win32.Registry.CurrentUser.CreateSubKey(path).Close();
             Microsoft.Win32.Registry.CurrentUser.Close();
         }
 
         static void SeteRegistryValue(string path, string key, string value)
         {
-            Microsoft.Win32.Registry.CurrentUser.OpenSubKey(path, true).SetValue(key, value);
+            RegistryKey subKey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(path, true);
+            subKey.SetValue(key, value);
+            subKey.Close();
             Microsoft.Win32.Registry.CurrentUser.Close();
         }
 

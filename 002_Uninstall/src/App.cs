@@ -144,6 +144,7 @@ namespace Uninstall
                 DeleteShellRegistryKey(MuiCacheKey, LuncherName);
                 DeleteShellRegistryKey(MuiCacheKey, GameName + "\\" + GameName);
                 DeleteShellRegistryKey(MuiCacheKey, UninstallName);
+                MuiCacheKey.Close();
             }
             Registry.CurrentUser.Close();
         }
