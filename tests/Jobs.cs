@@ -154,8 +154,9 @@ namespace Tests
         {
             string values = File.ReadAllText(launcher.Root + "/home/.mono/registry/CurrentUser/software/microsoft/windows/currentversion/uninstall/sgfs/values.xml");
             Assert.Contains(launcher.GameDir + "Uninstall.exe", values);
-            Assert.Contains("TargetPath=" + launcher.GameDir + "sgfsol.exe", File.ReadAllText(launcher.Shortcut));
-            Assert.Contains("WorkingDirectory=" + launcher.GameDir + "\n", File.ReadAllText(launcher.Shortcut));
+            string shortcut = File.ReadAllText(launcher.Shortcut);
+            Assert.Contains("TargetPath=" + launcher.GameDir + "sgfsol.exe", shortcut);
+            Assert.Contains("WorkingDirectory=" + launcher.GameDir + "\n", shortcut);
             launcher.Start("--tokenLogin=1 --source=client");
             Assert.False(File.Exists(launcher.Shortcut));
             launcher.Start("--tokenLogin=1");
