@@ -75,10 +75,10 @@ namespace GameLuncher
                 commandLine = commandLine + " --fileparam=" + fileParam;
             }
 
-            ProcessStartInfo procOneInfo = new ProcessStartInfo(AppConst.LuncherExePath);
-            procOneInfo.Arguments = commandLine;
-            procOneInfo.WindowStyle = ProcessWindowStyle.Normal;
-            Process procOne = Process.Start(procOneInfo);
+            ProcessStartInfo startInfo = new ProcessStartInfo(AppConst.LuncherExePath);
+            startInfo.Arguments = commandLine;
+            startInfo.WindowStyle = ProcessWindowStyle.Normal;
+            Process.Start(startInfo);
         }
     
 
@@ -169,8 +169,7 @@ namespace GameLuncher
 
         private static void SetCommandInfo()
         {
-            string clen = System.Environment.CommandLine;
-            WinAPI.ProfileWriteValue("SendMsg", "cmdLine", clen, AppConst.GameIniPath);
+            WinAPI.ProfileWriteValue("SendMsg", "cmdLine", Environment.CommandLine, AppConst.GameIniPath);
 
             string fileparam = string.Empty;
 
@@ -229,7 +228,7 @@ namespace GameLuncher
                 MessageBox.Show("游戏Exe文件不存在\n" + exePath, "警告", MessageBoxButtons.OKCancel, MessageBoxIcon.Warning);
                 return;
             }
-            ProcessStartInfo procOneInfo = new ProcessStartInfo(exePath);
+            ProcessStartInfo startInfo = new ProcessStartInfo(exePath);
             string argument = arg + " winid=" + commandInfo.winid.ToString() + " tokenLogin=" + commandInfo.tokenLogin.ToString();
             if (!string.IsNullOrEmpty(commandInfo.token)) {
                 argument = argument + " token=" + commandInfo.token;
@@ -239,10 +238,10 @@ namespace GameLuncher
                 argument = argument + " fcext=" + commandInfo.fcext;
             }
 
-            procOneInfo.Arguments = argument;
-            WinAPI.ProfileWriteValue("SendMsg", "start", procOneInfo.Arguments, AppConst.GameIniPath);
-            procOneInfo.WindowStyle = ProcessWindowStyle.Normal;
-            Process procOne = Process.Start(procOneInfo);
+            startInfo.Arguments = argument;
+            WinAPI.ProfileWriteValue("SendMsg", "start", startInfo.Arguments, AppConst.GameIniPath);
+            startInfo.WindowStyle = ProcessWindowStyle.Normal;
+            Process.Start(startInfo);
         }
 
         static void _OnStartLogin() {
