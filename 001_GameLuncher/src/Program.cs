@@ -61,13 +61,12 @@ namespace GameLuncher
                 
             }
             String fileParam = "";
-            string exePath = args[0];
-            exePath = Path.GetFileNameWithoutExtension(exePath);
-            if (!string.IsNullOrEmpty(exePath))
+            string fileName = Path.GetFileNameWithoutExtension(args[0]);
+            if (!string.IsNullOrEmpty(fileName))
             {
-                string[] temparr = exePath.Split('_');
-                if (temparr.Length > 1) {
-                    fileParam = temparr[1].Replace(".exe", "");
+                string[] nameParts = fileName.Split('_');
+                if (nameParts.Length > 1) {
+                    fileParam = nameParts[1].Replace(".exe", "");
                 }
 
             }
