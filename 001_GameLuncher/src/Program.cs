@@ -154,8 +154,8 @@ namespace GameLuncher
         {
             if (versionInfo != null)
             {
-                WinAPI.ProfileWriteValue("Version", "version", versionInfo.version.ToString(), AppConst.GameIniPath);
-                WinAPI.ProfileWriteValue("Version", "apkURL", versionInfo.apkURL.ToString(), AppConst.GameIniPath);
+                WinAPI.ProfileWriteValue("Version", "version", versionInfo.version, AppConst.GameIniPath);
+                WinAPI.ProfileWriteValue("Version", "apkURL", versionInfo.apkURL, AppConst.GameIniPath);
             }
         }
 
@@ -265,20 +265,20 @@ namespace GameLuncher
 
         static void CreateRegistryPath(string path)
         {
-            Microsoft.Win32.Registry.CurrentUser.CreateSubKey(path).Close();
-            Microsoft.Win32.Registry.CurrentUser.Close();
+            Registry.CurrentUser.CreateSubKey(path).Close();
+            Registry.CurrentUser.Close();
         }
 
         static void SeteRegistryValue(string path, string key, string value)
         {
-            RegistryKey subKey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(path, true);
+            RegistryKey subKey = Registry.CurrentUser.OpenSubKey(path, true);
             subKey.SetValue(key, value);
             subKey.Close();
-            Microsoft.Win32.Registry.CurrentUser.Close();
+            Registry.CurrentUser.Close();
         }
 
         static void CreateShortcutOnDesktop() {
-            string shortcutPath = Environment.GetFolderPath(System.Environment.SpecialFolder.Desktop) + "/" + AppConst.AppName + ".lnk";
+            string shortcutPath = Environment.GetFolderPath(Environment.SpecialFolder.Desktop) + "/" + AppConst.AppName + ".lnk";
             if (File.Exists(shortcutPath))
             {
                 File.Delete(shortcutPath);
@@ -370,7 +370,7 @@ namespace GameLuncher
             try
             {
                 //压缩文件采用FileStream模式打开
-                using (FileStream fileStream = new FileStream(CompressFile, System.IO.FileMode.Open, System.IO.FileAccess.Read))
+                using (FileStream fileStream = new FileStream(CompressFile, FileMode.Open, FileAccess.Read))
                 {
                     SevenZip.SevenZipExtractor ext = new SevenZip.SevenZipExtractor(fileStream);
                     ext.ExtractArchive(targetAddress);
