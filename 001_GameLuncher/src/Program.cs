@@ -256,10 +256,10 @@ namespace GameLuncher
         private static void CreateRegistry() {
             CreateRegistryPath(AppConst.RegistryPath);
 
-            SeteRegistryValue(AppConst.RegistryPath, "DisplayIcon", AppConst.LuncherExePath);
-            SeteRegistryValue(AppConst.RegistryPath, "UninstallString", AppConst.UninstallExePath);
-            SeteRegistryValue(AppConst.RegistryPath, "DisplayName", AppConst.AppName);
-            SeteRegistryValue(AppConst.RegistryPath, "DisplayVersion", versionInfo.version);
+            SetRegistryValue(AppConst.RegistryPath, "DisplayIcon", AppConst.LuncherExePath);
+            SetRegistryValue(AppConst.RegistryPath, "UninstallString", AppConst.UninstallExePath);
+            SetRegistryValue(AppConst.RegistryPath, "DisplayName", AppConst.AppName);
+            SetRegistryValue(AppConst.RegistryPath, "DisplayVersion", versionInfo.version);
         }
 
 
@@ -269,7 +269,7 @@ namespace GameLuncher
             Registry.CurrentUser.Close();
         }
 
-        static void SeteRegistryValue(string path, string key, string value)
+        static void SetRegistryValue(string path, string key, string value)
         {
             RegistryKey subKey = Registry.CurrentUser.OpenSubKey(path, true);
             subKey.SetValue(key, value);

@@ -63,7 +63,7 @@ namespace Uninstall
         [STAThread]
         static void Main()
         {
-            if (IsRuning(LuncherName) || IsRuning(GameName))
+            if (IsRunning(LuncherName) || IsRunning(GameName))
             {
                 MessageBox.Show("请先退出游戏", "警告", MessageBoxButtons.OKCancel, MessageBoxIcon.Warning);
                 return;
@@ -71,7 +71,7 @@ namespace Uninstall
             APP();
         }
 
-        public static bool IsRuning(String exeName)
+        public static bool IsRunning(String exeName)
         {
             bool result = false;
             Process[] processList = Process.GetProcessesByName(exeName);
@@ -110,8 +110,8 @@ namespace Uninstall
         {
             DeleteShortcut();
             DeleteRegistry();
-            DelectDir(GameLocalLow);
-            DelectDir(GameDir);
+            DeleteDir(GameLocalLow);
+            DeleteDir(GameDir);
         }
 
         private static void DeleteShortcut()
@@ -149,7 +149,7 @@ namespace Uninstall
             Registry.CurrentUser.Close();
         }
 
-        public static void DelectDir(string srcPath)
+        public static void DeleteDir(string srcPath)
         {
             if (!Directory.Exists(srcPath)) return;
             try
