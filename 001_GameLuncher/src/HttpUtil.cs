@@ -20,7 +20,7 @@ namespace GameLuncher
                 request.ContentType = "application/x-www-form-urlencoded";
 
             }
-            catch (Exception e) {
+            catch (Exception) {
                 
             }
 
@@ -33,7 +33,7 @@ namespace GameLuncher
                     result = sr.ReadToEnd();
                 }
             }
-            catch (Exception e) {
+            catch (Exception) {
             
             }
             return result;

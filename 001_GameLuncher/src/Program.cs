@@ -376,7 +376,7 @@ namespace GameLuncher
                     ext.ExtractArchive(targetAddress);
                 }
             }
-            catch (System.Exception e)
+            catch (System.Exception)
             {
                 return false;
             }
