@@ -27,11 +27,13 @@ namespace GameLuncher
 
         /*********  读INI文件  **********/
 
-        public static string ProfileReadValue(string section, string key, string path)      {
+        public static string ProfileReadValue(string section, string key, string path)
+        {
             StringBuilder result=new StringBuilder(255);
 
             GetPrivateProfileString(section, key, "", result, 255, path);
 
-            return result.ToString().Trim();        }
+            return result.ToString().Trim();
+        }
     }
 }
